@@ -76,8 +76,8 @@ namespace JX3NetAssist
 
             for (int ni = 0; ni < 5; ni++)
             {
-                // Every slot starts at the target grade, so each group can only get worse than the
-                // target, never better.
+                // Every slot starts at the target grade, so each group can only get better than the
+                // target, never worse.
                 result.nets[ni] = syssrab.nodes[0].grade;
             }
             // The local machine is always shown as excellent.
@@ -91,8 +91,8 @@ namespace JX3NetAssist
             {
                 if (node.grade != Grade.NULL)
                 {
-                    // Lower Grade values count as worse here, so this keeps the worst grade found
-                    // in each group.
+                    // Higher Grade values are worse, so this keeps the best grade found in each
+                    // group: a group is as bad as the target only where all of its hops are.
                     if (node.nettype == NetType.PRIVATE && node.grade < privateGrade)
                     {
                         privateGrade = node.grade;
@@ -102,7 +102,7 @@ namespace JX3NetAssist
                         publicGrade = node.grade;
                     }
                     // The exit hop takes the grade of the last public hop, other than the target,
-                    // that is no better than the target; later hops overwrite earlier ones.
+                    // that is no worse than the target; later hops overwrite earlier ones.
                     if (node.nettype == NetType.PUBLIC && node.name != syssrab.nodes[0].name && node.grade <= syssrab.nodes[0].grade)
                     {
                         exitGrade = node.grade;

@@ -15,6 +15,12 @@ namespace JX3NetAssist
             InitializeComponent();
         }
 
+        private void TrayIcon_TrayMouseDoubleClick(object sender, RoutedEventArgs e)
+        {
+            Application.Current.MainWindow.Show();
+            Application.Current.MainWindow.Activate();
+        }
+
         protected override void OnClosing(CancelEventArgs e)
         {
             // Disposing the TaskbarIcon removes it from the notification area; otherwise the icon
