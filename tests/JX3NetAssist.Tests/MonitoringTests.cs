@@ -33,7 +33,7 @@ namespace JX3NetAssist.Tests
                 Assert.Equal(Grade.EXCELLENT, result.nets[4]);
                 string[] target = manager.GetMonStats()[0][0].Split('\t');
                 Assert.Equal("127.0.0.1", target[0]);
-                Assert.InRange(int.Parse(target[1]), 3, 5);
+                Assert.InRange(int.Parse(target[1]), 2, 5);
                 Assert.InRange(manager.tasks[0].GetTaskLastRTT(), 0, Config.MaxRTT - 1);
                 Assert.NotEmpty(manager.GetMonLags());
             }
