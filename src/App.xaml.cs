@@ -22,9 +22,9 @@ namespace JX3NetAssist
             if (!createNew)
             {
                 MessageBox.Show("剑网3网络助手已经启动，请双击系统托盘的图标，打开主界面。");
-                // Shutdown is only queued, so base.OnStartup still runs and the main window may be
-                // created before the process exits.
+                // Shutdown is only queued, so return here and skip base.OnStartup.
                 Application.Current.Shutdown();
+                return;
             }
 
             base.OnStartup(e);

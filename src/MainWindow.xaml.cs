@@ -12,6 +12,8 @@ using System.Windows.Markup;
 using System.Reflection;
 using System.Net;
 using System.Net.Sockets;
+using System.IO;
+using System.Xml;
 using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Research.DynamicDataDisplay;
 using Microsoft.Research.DynamicDataDisplay.DataSources;
@@ -334,7 +336,7 @@ namespace JX3NetAssist
                     MessageBox.Show("请检查输入游戏帐号。");
                     return;
                 }
-                if (string.IsNullOrEmpty(gameZone.Text)) {
+                if (!zoneIPs.ContainsKey(gameZone.Text)) {
                     gameZone.Focus();
                     MessageBox.Show("请刷新获取区服后再进行检测。");
                     return;
@@ -389,7 +391,7 @@ namespace JX3NetAssist
             fakeText.Focus();
             if (e is ZoneNeedUpdateEventArgs) {                
                 ZoneNeedUpdateEventArgs ev = e as ZoneNeedUpdateEventArgs;
-                if (!String.IsNullOrEmpty(ev.upgrade) && ev.upgrade.ToLower ().StartsWith("<flowdocument")) {
+                if (!String.IsNullOrEmpty(ev.upgrade) && ev.upgrade.ToLower ().StartsWith("<flowdocument") && IsPlainFlowDocument(ev.upgrade)) {
                     FlowDocument doc = XamlReader.Parse(ev.upgrade) as FlowDocument;
                     Hyperlinks.SubscribeToAllHyperlinks(doc);
                     suggestDetail.Document = doc;
@@ -403,6 +405,28 @@ namespace JX3NetAssist
                 gameZone.SelectedIndex = zones.IndexOf(lastZoneName);
             }
             suggestDetail.Document = null;
+        }
+
+        // The upgrade notice comes from the network, so only these text elements, with plain
+        // attribute values, are handed to XamlReader.
+        private static readonly string[] upgradeElements = { "FlowDocument", "Section", "Paragraph", "List", "ListItem", "Span", "Run", "Bold", "Italic", "Underline", "Hyperlink", "LineBreak" };
+        private static bool IsPlainFlowDocument(string xaml) {
+            using (XmlReader reader = XmlReader.Create(new StringReader(xaml))) {
+                while (reader.Read()) {
+                    if (reader.NodeType != XmlNodeType.Element) {
+                        continue;
+                    }
+                    if (reader.NamespaceURI != "http://schemas.microsoft.com/winfx/2006/xaml/presentation" || !upgradeElements.Contains(reader.LocalName)) {
+                        return false;
+                    }
+                    while (reader.MoveToNextAttribute()) {
+                        if ((reader.NamespaceURI != "" && reader.NamespaceURI != "http://www.w3.org/2000/xmlns/") || reader.Value.StartsWith("{")) {
+                            return false;
+                        }
+                    }
+                }
+            }
+            return true;
         }
 
         private event EventHandler SuggestNeedUpdate;
@@ -430,8 +454,9 @@ namespace JX3NetAssist
             zones.Clear();
             zoneIPs.Clear();
 
+            // No zone list still goes on to clear the combo box, so it offers no zone without addresses.
             if (response.zones == null) {
-                return;
+                response.zones = new List<ResponseZones.ZoneInfo>();
             }
             foreach (ResponseZones.ZoneInfo z in response.zones) {
                 List<string> IPs = new List<string>();

@@ -67,6 +67,16 @@ namespace JX3NetAssist
         public void Start()
         {
             Console.WriteLine("IP: {0}", targetIP);
+            // Stops and waits for the workers of an earlier run, which may still be in their last
+            // probe and sleep, so they never run beside the new ones.
+            this.tracing = false;
+            foreach (var old in this.workers)
+            {
+                if (old != null)
+                {
+                    old.Join();
+                }
+            }
             this.aliveWorkerCount = TraceTask.nodeCount;
             this.tracing = true;
             this.maxIndex = TraceTask.nodeCount;
@@ -176,6 +186,7 @@ namespace JX3NetAssist
                     {
 
                     }
+                    pingSender.Dispose();
                 }
 
                 watch.Stop();

@@ -43,6 +43,24 @@ namespace JX3NetAssist.Tests
             }
         }
 
+        // Start right after Abort, while the old workers still sleep: they stop, and each run
+        // finishes once.
+        [Fact]
+        public void StartAfterAbortRunsOnlyTheNewWorkers()
+        {
+            TraceTask task = new TraceTask("127.0.0.1");
+            int finished = 0;
+            task.TaskFinished += (sender, e) => Interlocked.Increment(ref finished);
+            task.Start();
+            Thread.Sleep(300);
+            task.Abort();
+            task.Start();
+            Thread.Sleep(300);
+            task.Abort();
+            Thread.Sleep(2500);
+            Assert.Equal(2, finished);
+        }
+
         [Fact]
         public void GradesFollowLossAndDelay()
         {
