@@ -512,7 +512,7 @@ namespace JX3NetAssist
             }
             TraceTask task = taskManager.tasks[0];
             rtt.Text = String.Format("{0}", task.GetTaskLastRTT());
-            lost.Text = String.Format("{0}", task.GetTaskLostPercent2());
+            lost.Text = String.Format("{0}", task.GetTaskRecentLostPercent());
             balloon.rtt.Text = rtt.Text;
             balloon.lost.Text = lost.Text;
             int rttint = (int)task.GetTaskLastRTT();
@@ -544,7 +544,7 @@ namespace JX3NetAssist
         #region plotter timer callback function
 
         private void OnInstantTimer(object sender, EventArgs e) {
-            Console.WriteLine("onCycleTimer1");
+            Console.WriteLine("OnInstantTimer");
             UploadAndUpdateGraph();
             progressTimer.Stop();
             instantTimer.Stop();

@@ -68,9 +68,9 @@ namespace JX3NetAssist
             }
             
             // Only the first target drives the diagram; other targets show only in the stats list.
-            var syssrab = this.tasks[0];
+            var task = this.tasks[0];
 
-            syssrab.GetNodeStat();
+            task.GetNodeStat();
 
             var result = new MonResult(span);
 
@@ -78,7 +78,7 @@ namespace JX3NetAssist
             {
                 // Every slot starts at the target grade, so each group can only get better than the
                 // target, never worse.
-                result.nets[ni] = syssrab.nodes[0].grade;
+                result.nets[ni] = task.nodes[0].grade;
             }
             // The local machine is always shown as excellent.
             result.nets[0] = Grade.EXCELLENT;
@@ -87,7 +87,7 @@ namespace JX3NetAssist
             var publicGrade = result.nets[2];
             var exitGrade = result.nets[3];
 
-            foreach (var node in syssrab.nodes)
+            foreach (var node in task.nodes)
             {
                 if (node.grade != Grade.NULL)
                 {
@@ -103,7 +103,7 @@ namespace JX3NetAssist
                     }
                     // The exit hop takes the grade of the last public hop, other than the target,
                     // that is no worse than the target; later hops overwrite earlier ones.
-                    if (node.nettype == NetType.PUBLIC && node.name != syssrab.nodes[0].name && node.grade <= syssrab.nodes[0].grade)
+                    if (node.nettype == NetType.PUBLIC && node.name != task.nodes[0].name && node.grade <= task.nodes[0].grade)
                     {
                         exitGrade = node.grade;
                     }

@@ -135,7 +135,7 @@ namespace JX3NetAssist
                     string data = "aaaa";
                     byte[] bytes = Encoding.ASCII.GetBytes(data);
 
-                    string hostname = "";
+                    string ip = "";
                     int returned = 0;
                     long rtt = 0;
                     string nodeName = "*";
@@ -145,14 +145,14 @@ namespace JX3NetAssist
                         PingReply pingReply = pingSender.Send(targetIP, timeout, bytes, options);
                         if (pingReply.Status == IPStatus.Success)
                         {
-                            hostname = pingReply.Address.ToString();
+                            ip = pingReply.Address.ToString();
                             returned = 1;
                             rtt = pingReply.RoundtripTime;
                             nodeName = pingReply.Address.ToString();
                         }
                         else if (pingReply.Status == IPStatus.TtlExpired)
                         {
-                            hostname = pingReply.Address.ToString();
+                            ip = pingReply.Address.ToString();
                             returned = 1;
                             // A TTL reply carries no round trip time, so the elapsed time is used,
                             // at least 1 ms so it is never zero.
@@ -161,7 +161,7 @@ namespace JX3NetAssist
                         }
                         else
                         {
-                            hostname = "*";
+                            ip = "*";
                             returned = 0;
                             rtt = Config.BrokenRTT;
                             nodeName = "*";
@@ -169,18 +169,18 @@ namespace JX3NetAssist
 
                         if (index == 0)
                         {
-                            System.Console.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", index, hostname, returned, rtt, nodeName, pingReply.Status);
+                            System.Console.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", index, ip, returned, rtt, nodeName, pingReply.Status);
                         }
 
-                        this.SaveNodeStat(index, hostname, returned, rtt, nodeName);
+                        this.SaveNodeStat(index, ip, returned, rtt, nodeName);
                     }
                     catch (PingException)
                     {
-                        hostname = "*";
+                        ip = "*";
                         returned = 0;
                         rtt = Config.BrokenRTT;
                         nodeName = "*";
-                        this.SaveNodeStat(index, hostname, returned, rtt, nodeName);
+                        this.SaveNodeStat(index, ip, returned, rtt, nodeName);
                     }
                     catch (Exception)
                     {
@@ -324,7 +324,7 @@ namespace JX3NetAssist
             }
         }
 
-        public long GetTaskLostPercent2()
+        public long GetTaskRecentLostPercent()
         {
             lock (locker)
             {
@@ -333,7 +333,7 @@ namespace JX3NetAssist
                     return 100;
                 }
 
-                return this.nodes[0].lost2;
+                return this.nodes[0].recentLost;
             }
         }
     }

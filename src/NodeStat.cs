@@ -76,11 +76,11 @@ namespace JX3NetAssist
             get { return (int)(100 * (1 - this.returnedRRD.avgPercent)); }
         }
 
-        private RoundRobin returnedRRD2;
-        public int lost2
+        private RoundRobin recentReturnedRRD;
+        public int recentLost
         {
             // Same as lost but over only the last 10 probes, so it reacts faster.
-            get { return (int)(100 * (1 - this.returnedRRD2.avgPercent)); }
+            get { return (int)(100 * (1 - this.recentReturnedRRD.avgPercent)); }
         }
 
         public long last
@@ -145,7 +145,7 @@ namespace JX3NetAssist
         {
             this.index = index;
             this.returnedRRD = new RoundRobin(120);
-            this.returnedRRD2 = new RoundRobin(10);
+            this.recentReturnedRRD = new RoundRobin(10);
             this.rttRRD = new RoundRobin(120);
         }
 
@@ -176,7 +176,7 @@ namespace JX3NetAssist
                 }
             }
             this.returnedRRD.AddTick(returned);
-            this.returnedRRD2.AddTick(returned);
+            this.recentReturnedRRD.AddTick(returned);
 
             // Only answered probes enter the delay window, so timeouts do not pull the average
             // toward BrokenRTT.
@@ -188,7 +188,7 @@ namespace JX3NetAssist
 
         /// <summary>
         /// Unlike ResetStat, this also forgets the hop address and name; neither method resets
-        /// returnedRRD2.
+        /// recentReturnedRRD.
         /// </summary>
         public void Clear()
         {
