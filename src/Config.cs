@@ -5,7 +5,7 @@ namespace JX3NetAssist
         // the delay that a probe without answer records
         public const int BrokenRTT = -1;
 
-        // the cap shown for any delay, and TraceTask's probe timeout
+        // the cap shown for any delay
         public const int MaxRTT = 1000;
     }
 }

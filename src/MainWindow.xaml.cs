@@ -201,9 +201,7 @@ namespace JX3NetAssist
 
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 
-            string uuidkey = "UUID";
-            string uuidvalue = registry.Read(uuidkey);
-            bool isFirstCheck = String.IsNullOrEmpty(uuidvalue);
+            bool isFirstCheck = String.IsNullOrEmpty(registry.Read("UUID"));
             InitUUID();
 
             // read from registry first
@@ -462,8 +460,7 @@ namespace JX3NetAssist
                 List<string> IPs = new List<string>();
                 foreach (string ip in z.ips) {
                     try {
-                        string finalIP = IPAddress.Parse(ip).ToString();
-                        IPs.Add(finalIP);
+                        IPs.Add(IPAddress.Parse(ip).ToString());
                     }
                     catch {
                         continue;
@@ -515,13 +512,12 @@ namespace JX3NetAssist
             lost.Text = String.Format("{0}", task.GetTaskRecentLostPercent());
             balloon.rtt.Text = rtt.Text;
             balloon.lost.Text = lost.Text;
-            int rttint = (int)task.GetTaskLastRTT();
-            plot.Update(rttint);
+            plot.Update((int)task.GetTaskLastRTT());
         }
 
         private void OnProgressTimer(object sender, EventArgs e) {
             progressBar.Value++;
-            progressText.Text = String.Format("快速监测...{0}%", (int)(100 * progressBar.Value / 60));
+            progressText.Text = String.Format("快速监测...{0}%", (int)(100 * progressBar.Value / progressBar.Maximum));
         }
 
         private void OnEmergencyTimer(object sender, EventArgs e) {
@@ -529,9 +525,8 @@ namespace JX3NetAssist
             emergencyTimer.Stop();
             emergencyManager.StopTrace();
             MonResult result = emergencyManager.GetMonResult();
-            for (int i = 0; i < 5; i++) {
-                Grade grade = result.nets[i];
-                graph.SetGraphColor(i, grade);
+            for (int i = 0; i < result.nets.Length; i++) {
+                graph.SetGraphColor(i, result.nets[i]);
             }
             string suggest = "网络异常：请检查网络连接是否正常。";
             if (result.nets[4] != Grade.BROKEN) {
@@ -572,9 +567,8 @@ namespace JX3NetAssist
             MonResult result = taskManager.GetMonResult();
             Console.WriteLine("UploadAndUpdateGraph {0}", taskManager.tasks[0].grade);
 
-            for (int i = 0; i < 5; i++) {
-                Grade grade = result.nets[i];
-                graph.SetGraphColor(i, grade);
+            for (int i = 0; i < result.nets.Length; i++) {
+                graph.SetGraphColor(i, result.nets[i]);
             }
 
             List<List<string>> stats = taskManager.GetMonStats();

@@ -247,13 +247,13 @@ namespace JX3NetAssist
             get {
                 if (count == 0)
                 {
-                    return (float)0;
+                    return 0;
                 }
                 else
                 {
                     // Averages the filled slots only; with 3 ticks of 1,1,0 in a 120 slot ring it
                     // gives about 0.67, not 2/120.
-                    return (float)(GetTicks()).Sum() / (float)count;
+                    return (float)GetTicks().Sum() / count;
                 }
             }
         }

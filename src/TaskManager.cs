@@ -74,7 +74,7 @@ namespace JX3NetAssist
 
             var result = new MonResult(span);
 
-            for (int ni = 0; ni < 5; ni++)
+            for (int ni = 0; ni < result.nets.Length; ni++)
             {
                 // Every slot starts at the target grade, so each group can only get better than the
                 // target, never worse.

@@ -132,8 +132,7 @@ namespace JX3NetAssist
                     options.DontFragment = true;
                     options.Ttl = current_ttl + 1;
 
-                    string data = "aaaa";
-                    byte[] bytes = Encoding.ASCII.GetBytes(data);
+                    byte[] bytes = Encoding.ASCII.GetBytes("aaaa");
 
                     string ip = "";
                     int returned = 0;
@@ -214,8 +213,7 @@ namespace JX3NetAssist
                     var handler = this.TaskFinished;
                     if (handler != null)
                     {
-                        TaskFinishedEventArgs args = new TaskFinishedEventArgs();
-                        handler.Invoke(this, args);
+                        handler.Invoke(this, new TaskFinishedEventArgs());
                     }
                 }
             }
